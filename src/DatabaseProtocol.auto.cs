@@ -192,7 +192,7 @@ sealed class NodeConnection {
 		if (socket != null) {
 			return;
 		}
-		Socket newSocket;
+		Socket newSocket = null;
 		try {
 			newSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			// The connect attempt is limited by the receive timeout, polled every 200 ms, so it
@@ -212,19 +212,23 @@ sealed class NodeConnection {
 		} catch (DatabaseException) {
 			throw;
 		} catch (ArgumentNullException ex) {
+			newSocket.Close();
 			throw new DatabaseInvalidNodeHostException(host, port, ex);
 		} catch (ArgumentOutOfRangeException ex) {
+			newSocket.Close();
 			throw new DatabaseInvalidNodePortException(host, port, ex);
 		} catch (Exception ex) {
+			if (newSocket != null) newSocket.Close();
 			throw new DatabaseDeadNodeException(host, port, ex);
 		}
 		if (!newSocket.Connected) {
+			newSocket.Close();
 			throw new DatabaseDeadNodeException(host, port, null);
 		}
 		newSocket.ReceiveTimeout = receiveTimeout;
 		newSocket.SendTimeout = sendTimeout;
-		// The socket is stored only once connected, so a failed attempt leaves it null and the
-		// next call tries again.
+		// The socket is stored only once connected, so a failed attempt closes it, leaves the field
+		// null and the next call tries again.
 		socket = newSocket;
 	}
 

@@ -2,6 +2,9 @@ using RiakStub;
 using uGameDB;
 using Xunit;
 
+// The library's requests block pool threads; run alone, the tests don't starve each other's connects.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public sealed class RiakFixture
 {
 	public readonly RiakServer server = new RiakServer(0);

@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using RiakStub;
 using uGameDB;
+using uGameDB.Exceptions;
 using Xunit;
 
 [Collection("riak")]
@@ -14,6 +15,11 @@ public class ClusterTests
 		this.fixture = fixture;
 	}
 
+	static int OpenSockets()
+	{
+		return Directory.GetFileSystemEntries("/proc/self/fd").Count(fd => (new FileInfo(fd).LinkTarget ?? "").StartsWith("socket:"));
+	}
+
 	[Fact]
 	public void DeadNodeIsSkippedAndBackOnceItAnswers()
 	{
@@ -21,6 +27,11 @@ public class ClusterTests
 		probe.Start();
 		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
 		probe.Stop();
+		// A refused connect closes its socket: the process's open sockets don't grow.
+		int open = OpenSockets();
+		for (int i = 0; i < 10; i++)
+			Assert.Throws<DatabaseDeadNodeException>(() => new NodeConnection("127.0.0.1", port, IPAddress.Loopback, 2000, 2000).Connect());
+		Assert.True(OpenSockets() < open + 5);
 		Database.AddNode("127.0.0.1", port, 2, 2000, 2000);
 		var bucket = new Bucket("cluster");
 		BucketTests.Ok(bucket.Set("k", "v", Encoding.Json));
