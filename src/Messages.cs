@@ -22,23 +22,23 @@ sealed class PingResponse {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbGetClientIdReq")]
-sealed class ProtocolMessage3 {
+sealed class GetClientIdRequest {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbSetClientIdReq")]
-sealed class ProtocolMessage5 {
+sealed class SetClientIdRequest {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbGetServerInfoReq")]
-sealed class ProtocolMessage7 {
+sealed class GetServerInfoRequest {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbGetServerInfoResp")]
-sealed class ProtocolMessage8 {
+sealed class GetServerInfoResponse {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbGetReq")]
-sealed class ProtocolMessage9 {
+sealed class GetObjectRequest {
 
 	[Field(1, bsi=true, bsg="bucket", bsh=AttributeScope.Default)]
 	internal byte[] Bucket;
@@ -52,7 +52,7 @@ sealed class ProtocolMessage9 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbGetResp")]
-sealed class ProtocolMessage10 {
+sealed class GetObjectResponse {
 
 	[Field(1, bsg="content", bsh=AttributeScope.Default)]
 	internal List<Content> Content;
@@ -60,7 +60,7 @@ sealed class ProtocolMessage10 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbPutReq")]
-sealed class ProtocolMessage11 {
+sealed class PutRequest {
 
 	[Field(1, bsi=true, bsg="bucket", bsh=AttributeScope.Default)]
 	internal byte[] Bucket;
@@ -80,7 +80,7 @@ sealed class ProtocolMessage11 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbPutResp")]
-sealed class ProtocolMessage12 {
+sealed class PutResponse {
 
 	[Field(3, bsg="key", bsh=AttributeScope.Default)]
 	internal byte[] Key;
@@ -88,7 +88,7 @@ sealed class ProtocolMessage12 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbDelReq")]
-sealed class ProtocolMessage13 {
+sealed class DeleteRequest {
 
 	[Field(1, bsi=true, bsg="bucket", bsh=AttributeScope.Default)]
 	internal byte[] Bucket;
@@ -102,15 +102,15 @@ sealed class ProtocolMessage13 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbDelResp")]
-sealed class ProtocolMessage14 {
+sealed class DeleteResponse {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbListBucketsReq")]
-sealed class ProtocolMessage15 {
+sealed class ListBucketsRequest {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbListBucketsResp")]
-sealed class ProtocolMessage16 {
+sealed class ListBucketsResponse {
 
 	[Field(1, bsg="buckets", bsh=AttributeScope.Default)]
 	internal List<byte[]> Buckets;
@@ -118,7 +118,7 @@ sealed class ProtocolMessage16 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbListKeysReq")]
-sealed class ProtocolMessage17 {
+sealed class ListKeysRequest {
 
 	[Field(1, bsi=true, bsg="bucket", bsh=AttributeScope.Default)]
 	internal byte[] Bucket;
@@ -126,7 +126,7 @@ sealed class ProtocolMessage17 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbListKeysResp")]
-sealed class ProtocolMessage18 {
+sealed class ListKeysResponse {
 
 	[Field(1, bsg="keys", bsh=AttributeScope.Default)]
 	internal List<byte[]> Keys;
@@ -137,7 +137,7 @@ sealed class ProtocolMessage18 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbGetBucketReq")]
-sealed class ProtocolMessage19 {
+sealed class GetBucketRequest {
 
 	[Field(1, bsi=true, bsg="bucket", bsh=AttributeScope.Default)]
 	internal byte[] Bucket;
@@ -145,7 +145,7 @@ sealed class ProtocolMessage19 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbGetBucketResp")]
-sealed class ProtocolMessage20 {
+sealed class GetBucketResponse {
 
 	[Field(1, bsi=true, bsg="props", bsh=AttributeScope.Default)]
 	internal BucketProps Props;
@@ -153,7 +153,7 @@ sealed class ProtocolMessage20 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbSetBucketReq")]
-sealed class ProtocolMessage21 {
+sealed class SetBucketRequest {
 
 	[Field(1, bsi=true, bsg="bucket", bsh=AttributeScope.Default)]
 	internal byte[] Bucket;
@@ -164,11 +164,11 @@ sealed class ProtocolMessage21 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbSetBucketResp")]
-sealed class ProtocolMessage22 {
+sealed class SetBucketResponse {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbMapRedReq")]
-sealed class ProtocolMessage23 {
+sealed class MapRedRequest {
 
 	[Field(1, bsi=true, bsg="request", bsh=AttributeScope.Default)]
 	internal byte[] Request;
@@ -179,7 +179,7 @@ sealed class ProtocolMessage23 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbMapRedResp")]
-sealed class ProtocolMessage24 {
+sealed class MapRedResponse {
 
 	[Field(1, bsg="phase", bsh=AttributeScope.Default)]
 	internal uint Phase;
@@ -193,7 +193,7 @@ sealed class ProtocolMessage24 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbIndexReq")]
-sealed class ProtocolMessage25 {
+sealed class IndexRequest {
 
 	[Field(1, bsi=true, bsg="bucket", bsh=AttributeScope.Default)]
 	internal byte[] Bucket;
@@ -216,7 +216,7 @@ sealed class ProtocolMessage25 {
 }
 [SerializableAttribute]
 [Message(bsa = "RpbIndexResp")]
-sealed class ProtocolMessage26 {
+sealed class IndexResponse {
 
 	[Field(1, bsg="keys", bsh=AttributeScope.Default)]
 	internal List<byte[]> Keys;

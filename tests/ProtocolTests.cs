@@ -15,12 +15,12 @@ public class ProtocolTests
 	[Fact]
 	public void SerializerWritesProtocolBuffersBytes()
 	{
-		var get = new ProtocolMessage9 { Bucket = "b"u8.ToArray(), Key = "k"u8.ToArray(), R = 3 };
+		var get = new GetObjectRequest { Bucket = "b"u8.ToArray(), Key = "k"u8.ToArray(), R = 3 };
 		Assert.Equal(new byte[] { 0x0A, 1, (byte)'b', 0x12, 1, (byte)'k', 0x18, 3 }, Write(get));
 		// An optional field equal to its default is left out; the required qtype 0 is still written.
-		var index = new ProtocolMessage25 { Bucket = "b"u8.ToArray(), Index = "i"u8.ToArray(), QType = 0, Key = "v"u8.ToArray() };
+		var index = new IndexRequest { Bucket = "b"u8.ToArray(), Index = "i"u8.ToArray(), QType = 0, Key = "v"u8.ToArray() };
 		Assert.Equal(new byte[] { 0x0A, 1, (byte)'b', 0x12, 1, (byte)'i', 0x18, 0, 0x22, 1, (byte)'v' }, Write(index));
-		Assert.Empty(Write(new ProtocolMessage24 { Done = false }));
+		Assert.Empty(Write(new MapRedResponse { Done = false }));
 	}
 
 	[Fact]
@@ -32,7 +32,7 @@ public class ProtocolTests
 			0x38, 0x96, 0x01, 0x41, 1, 2, 3, 4, 5, 6, 7, 8, 0x4A, 2, 9, 9, 0x53, 0x08, 1, 0x54, 0x5D, 1, 2, 3, 4,
 			0x0A, 0x08, 0x0A, 2, (byte)'h', (byte)'i', 0x52, 2, 0x0A, 0
 		};
-		var reply = Serializer.avf<ProtocolMessage10>(new MemoryStream(bytes));
+		var reply = Serializer.avf<GetObjectResponse>(new MemoryStream(bytes));
 		var content = Assert.Single(reply.Content);
 		Assert.Equal("hi"u8.ToArray(), content.Value);
 		Assert.Equal(new byte[0], Assert.Single(content.Indexes).Key);

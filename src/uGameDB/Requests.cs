@@ -51,17 +51,17 @@ namespace uGameDB
 
 	public class GetRequest : Request
 	{
-		private readonly ProtocolMessage9 message;
+		private readonly GetObjectRequest message;
 		private Content content;
 
 		internal GetRequest(Bucket bucket, string key, uint r) : base("Get of " + key + " in " + bucket)
 		{
-			message = new ProtocolMessage9 { Bucket = Values.Bytes(bucket.name), Key = Values.Bytes(key), R = r };
+			message = new GetObjectRequest { Bucket = Values.Bytes(bucket.name), Key = Values.Bytes(key), R = r };
 		}
 
 		internal override void Execute(PooledConnection connection)
 		{
-			var reply = connection.atu<ProtocolMessage9, ProtocolMessage10>(message);
+			var reply = connection.atu<GetObjectRequest, GetObjectResponse>(message);
 			if (Failed(reply))
 				return;
 			if (reply.Value.Content == null)
@@ -81,7 +81,7 @@ namespace uGameDB
 
 	public class SetRequest<TValue> : Request
 	{
-		private readonly ProtocolMessage11 message;
+		private readonly PutRequest message;
 
 		internal SetRequest(Bucket bucket, string key, TValue value, Encoding encoding, IEnumerable<IndexEntry> indexes, uint w, uint dw) : base("Set of " + key + " in " + bucket)
 		{
@@ -90,13 +90,13 @@ namespace uGameDB
 
 		internal override void Execute(PooledConnection connection)
 		{
-			Failed(connection.atu<ProtocolMessage11, ProtocolMessage12>(message));
+			Failed(connection.atu<PutRequest, PutResponse>(message));
 		}
 	}
 
 	public class SetGeneratedKeyRequest<TValue> : Request
 	{
-		private readonly ProtocolMessage11 message;
+		private readonly PutRequest message;
 
 		internal SetGeneratedKeyRequest(Bucket bucket, TValue value, Encoding encoding, IEnumerable<IndexEntry> indexes, uint w, uint dw) : base("Set with a generated key in " + bucket)
 		{
@@ -110,7 +110,7 @@ namespace uGameDB
 
 		internal override void Execute(PooledConnection connection)
 		{
-			var reply = connection.atu<ProtocolMessage11, ProtocolMessage12>(message);
+			var reply = connection.atu<PutRequest, PutResponse>(message);
 			if (!Failed(reply))
 				key = Values.Text(reply.Value.Key);
 		}
@@ -118,16 +118,16 @@ namespace uGameDB
 
 	public class RemoveRequest : Request
 	{
-		private readonly ProtocolMessage13 message;
+		private readonly DeleteRequest message;
 
 		internal RemoveRequest(Bucket bucket, string key, uint rw) : base("Remove of " + key + " in " + bucket)
 		{
-			message = new ProtocolMessage13 { Bucket = Values.Bytes(bucket.name), Key = Values.Bytes(key), RW = rw };
+			message = new DeleteRequest { Bucket = Values.Bytes(bucket.name), Key = Values.Bytes(key), RW = rw };
 		}
 
 		internal override void Execute(PooledConnection connection)
 		{
-			Failed(connection.atu<ProtocolMessage13, ProtocolMessage14>(message));
+			Failed(connection.atu<DeleteRequest, DeleteResponse>(message));
 		}
 	}
 
@@ -136,7 +136,7 @@ namespace uGameDB
 	/// </summary>
 	public class MapReduceRequest : Request
 	{
-		private readonly ProtocolMessage23 message;
+		private readonly MapRedRequest message;
 		private string result;
 
 		internal MapReduceRequest(Bucket bucket, MapReducePhase[] phases) : this(bucket, JsonValue.Create(bucket.name), phases)
@@ -149,13 +149,13 @@ namespace uGameDB
 			for (int i = 0; i < phases.Length; i++)
 				query.Add(phases[i].ToJson(i == phases.Length - 1));
 			var job = new JsonObject { ["inputs"] = inputs, ["query"] = query };
-			message = new ProtocolMessage23 { Request = Values.Bytes(job.ToJsonString()), ContentType = Values.Bytes(Values.JsonType) };
+			message = new MapRedRequest { Request = Values.Bytes(job.ToJsonString()), ContentType = Values.Bytes(Values.JsonType) };
 		}
 
 		internal override void Execute(PooledConnection connection)
 		{
 			var items = new List<JsonElement>();
-			for (var reply = connection.atu<ProtocolMessage23, ProtocolMessage24>(message); !Failed(reply); reply = connection.ReceiveMore<ProtocolMessage24>()) {
+			for (var reply = connection.atu<MapRedRequest, MapRedResponse>(message); !Failed(reply); reply = connection.ReceiveMore<MapRedResponse>()) {
 				if (reply.Value.Response != null)
 					items.AddRange(JsonSerializer.Deserialize<List<JsonElement>>(reply.Value.Response));
 				if (reply.Value.Done) {
@@ -180,11 +180,11 @@ namespace uGameDB
 
 	public class GetKeysRequest : Request
 	{
-		private readonly ProtocolMessage17 message;
+		private readonly ListKeysRequest message;
 
 		internal GetKeysRequest(Bucket bucket) : base("Listing the keys of " + bucket)
 		{
-			message = new ProtocolMessage17 { Bucket = Values.Bytes(bucket.name) };
+			message = new ListKeysRequest { Bucket = Values.Bytes(bucket.name) };
 		}
 
 		public List<string> keys { get; private set; }
@@ -195,7 +195,7 @@ namespace uGameDB
 		internal override void Execute(PooledConnection connection)
 		{
 			var found = new List<string>();
-			for (var reply = connection.atu<ProtocolMessage17, ProtocolMessage18>(message); !Failed(reply); reply = connection.ReceiveMore<ProtocolMessage18>()) {
+			for (var reply = connection.atu<ListKeysRequest, ListKeysResponse>(message); !Failed(reply); reply = connection.ReceiveMore<ListKeysResponse>()) {
 				found.AddRange(Values.Texts(reply.Value.Keys));
 				if (reply.Value.Done) {
 					keys = found;
@@ -207,13 +207,13 @@ namespace uGameDB
 
 	public class GetKeysByIndexRequest : Request
 	{
-		private readonly ProtocolMessage25 message;
+		private readonly IndexRequest message;
 
-		internal GetKeysByIndexRequest(Bucket bucket, string indexName, string indexValue) : this(bucket, indexName, new ProtocolMessage25 { QType = 0, Key = Values.Bytes(indexValue) })
+		internal GetKeysByIndexRequest(Bucket bucket, string indexName, string indexValue) : this(bucket, indexName, new IndexRequest { QType = 0, Key = Values.Bytes(indexValue) })
 		{
 		}
 
-		internal GetKeysByIndexRequest(Bucket bucket, string indexName, ProtocolMessage25 query) : base("Index query on " + indexName + " in " + bucket)
+		internal GetKeysByIndexRequest(Bucket bucket, string indexName, IndexRequest query) : base("Index query on " + indexName + " in " + bucket)
 		{
 			query.Bucket = Values.Bytes(bucket.name);
 			query.Index = Values.Bytes(indexName);
@@ -224,7 +224,7 @@ namespace uGameDB
 
 		internal override void Execute(PooledConnection connection)
 		{
-			var reply = connection.atu<ProtocolMessage25, ProtocolMessage26>(message);
+			var reply = connection.atu<IndexRequest, IndexResponse>(message);
 			if (!Failed(reply))
 				keys = Values.Texts(reply.Value.Keys);
 		}
@@ -232,7 +232,7 @@ namespace uGameDB
 
 	public class GetKeysByIndexRangeRequest : GetKeysByIndexRequest
 	{
-		internal GetKeysByIndexRangeRequest(Bucket bucket, string indexName, string indexValueLow, string indexValueHigh) : base(bucket, indexName, new ProtocolMessage25 { QType = 1, RangeMin = Values.Bytes(indexValueLow), RangeMax = Values.Bytes(indexValueHigh) })
+		internal GetKeysByIndexRangeRequest(Bucket bucket, string indexName, string indexValueLow, string indexValueHigh) : base(bucket, indexName, new IndexRequest { QType = 1, RangeMin = Values.Bytes(indexValueLow), RangeMax = Values.Bytes(indexValueHigh) })
 		{
 		}
 	}
@@ -247,7 +247,7 @@ namespace uGameDB
 
 		internal override void Execute(PooledConnection connection)
 		{
-			var reply = connection.atu<ProtocolMessage15, ProtocolMessage16>(new ProtocolMessage15());
+			var reply = connection.atu<ListBucketsRequest, ListBucketsResponse>(new ListBucketsRequest());
 			if (!Failed(reply))
 				buckets = Values.Texts(reply.Value.Buckets);
 		}
@@ -255,26 +255,26 @@ namespace uGameDB
 
 	public class SetBucketPropRequest : Request
 	{
-		private readonly ProtocolMessage21 message;
+		private readonly SetBucketRequest message;
 
 		internal SetBucketPropRequest(Bucket bucket, uint nVal, SiblingsOption allowSiblings) : base("Setting the properties of " + bucket)
 		{
-			message = new ProtocolMessage21 { Bucket = Values.Bytes(bucket.name), Props = new BucketProps { NVal = nVal, AllowMult = allowSiblings == SiblingsOption.Allow } };
+			message = new SetBucketRequest { Bucket = Values.Bytes(bucket.name), Props = new BucketProps { NVal = nVal, AllowMult = allowSiblings == SiblingsOption.Allow } };
 		}
 
 		internal override void Execute(PooledConnection connection)
 		{
-			Failed(connection.atu<ProtocolMessage21, ProtocolMessage22>(message));
+			Failed(connection.atu<SetBucketRequest, SetBucketResponse>(message));
 		}
 	}
 
 	public class GetBucketPropRequest : Request
 	{
-		private readonly ProtocolMessage19 message;
+		private readonly GetBucketRequest message;
 
 		internal GetBucketPropRequest(Bucket bucket) : base("Getting the properties of " + bucket)
 		{
-			message = new ProtocolMessage19 { Bucket = Values.Bytes(bucket.name) };
+			message = new GetBucketRequest { Bucket = Values.Bytes(bucket.name) };
 		}
 
 		public uint nVal { get; private set; }
@@ -283,7 +283,7 @@ namespace uGameDB
 
 		internal override void Execute(PooledConnection connection)
 		{
-			var reply = connection.atu<ProtocolMessage19, ProtocolMessage20>(message);
+			var reply = connection.atu<GetBucketRequest, GetBucketResponse>(message);
 			if (Failed(reply))
 				return;
 			nVal = reply.Value.Props.NVal;

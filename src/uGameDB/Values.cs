@@ -89,7 +89,7 @@ namespace uGameDB
 			return list == null ? new List<string>() : list.Select(Text).ToList();
 		}
 
-		internal static ProtocolMessage11 Put<TValue>(Bucket bucket, string key, TValue value, Encoding encoding, IEnumerable<IndexEntry> indexes, uint w, uint dw)
+		internal static PutRequest Put<TValue>(Bucket bucket, string key, TValue value, Encoding encoding, IEnumerable<IndexEntry> indexes, uint w, uint dw)
 		{
 			var content = new Content { ContentType = Bytes(encoding == Encoding.Json ? JsonType : BitstreamType) };
 			if (encoding == Encoding.Json) {
@@ -112,7 +112,7 @@ namespace uGameDB
 			}
 			if (indexes != null)
 				content.Indexes = indexes.Select(i => new Pair { Key = Bytes(i.name), Value = Bytes(i.value) }).ToList();
-			return new ProtocolMessage11 { Bucket = Bytes(bucket.name), Key = key == null ? null : Bytes(key), Content = content, W = w, DW = dw };
+			return new PutRequest { Bucket = Bytes(bucket.name), Key = key == null ? null : Bytes(key), Content = content, W = w, DW = dw };
 		}
 
 		/// <summary>
