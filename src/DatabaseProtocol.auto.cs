@@ -241,7 +241,7 @@ sealed class NodeConnection {
 		socket = null;
 	}
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbGetClientIdResp")]
 sealed class GetClientIdResponse {
 		
@@ -254,15 +254,12 @@ sealed class Int16Codec<T0> : SerializerBase<T0, short> {
 	/// <summary>
 	/// Protocol buffers have no 16-bit type, so shorts are declared as int32.
 	/// </summary>
-	[global::System.Runtime.CompilerServices.SpecialName]
 	public override string ProtoTypeName(){ return "int32"; }
-	[global::System.Runtime.CompilerServices.SpecialName]
 	public override WireType WireType(){ return global::WireType.Variant; }
 	public override int ComputeSize(T0 target, ProtoStream stream) {
-                var value = kw(target);
+		var value = kw(target);
 		if (pn() && value == ky()) return 0;
-		int __size = ps(stream) + stream.akn(value);
-		return __size;
+		return ps(stream) + stream.akn(value);
 	}
 	/// <summary>
 	/// Values outside the short range are truncated by the cast.
@@ -282,15 +279,12 @@ static class StringHelpers {
 }
 sealed class UInt32Codec<T0> : SerializerBase<T0, uint> {
 
-	[global::System.Runtime.CompilerServices.SpecialName]
 	public override string ProtoTypeName(){ return "uint32"; }
-	[global::System.Runtime.CompilerServices.SpecialName]
 	public override WireType WireType(){ return global::WireType.Variant; }
 	public override int ComputeSize(T0 target, ProtoStream stream) {
-                var value = kw(target);
+		var value = kw(target);
 		if (pn() && value == ky()) return 0;
-		int __size = ps(stream) + stream.akg(value);
-		return __size;
+		return ps(stream) + stream.akg(value);
 	}
 	public override uint Read(T0 target, ProtoStream stream) { return stream.ajf(); }
 }
@@ -374,10 +368,10 @@ sealed class NodeMonitor {
 		return false;
 	}
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbSetClientIdResp")]
 sealed class SetClientIdResponse {
 }
-[global::System.AttributeUsage((global::System.AttributeTargets.Method))]
-sealed class ServiceMethodAttribute : global::System.Attribute {
+[AttributeUsage(AttributeTargets.Method)]
+sealed class ServiceMethodAttribute : Attribute {
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbErrorResp")]
 sealed class ErrorResponse {
 
@@ -12,31 +12,31 @@ sealed class ErrorResponse {
 	internal uint qk;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbPingReq")]
 sealed class PingRequest {
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbPingResp")]
 sealed class PingResponse {
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbGetClientIdReq")]
 sealed class GetClientIdRequest {
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbSetClientIdReq")]
 sealed class SetClientIdRequest {
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbGetServerInfoReq")]
 sealed class GetServerInfoRequest {
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbGetServerInfoResp")]
 sealed class GetServerInfoResponse {
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbGetReq")]
 sealed class GetObjectRequest {
 
@@ -50,7 +50,7 @@ sealed class GetObjectRequest {
 	internal uint R;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbGetResp")]
 sealed class GetObjectResponse {
 
@@ -58,7 +58,7 @@ sealed class GetObjectResponse {
 	internal List<Content> Content;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbPutReq")]
 sealed class PutRequest {
 
@@ -78,7 +78,7 @@ sealed class PutRequest {
 	internal uint DW;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbPutResp")]
 sealed class PutResponse {
 
@@ -86,7 +86,7 @@ sealed class PutResponse {
 	internal byte[] Key;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbDelReq")]
 sealed class DeleteRequest {
 
@@ -100,15 +100,15 @@ sealed class DeleteRequest {
 	internal uint RW;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbDelResp")]
 sealed class DeleteResponse {
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbListBucketsReq")]
 sealed class ListBucketsRequest {
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbListBucketsResp")]
 sealed class ListBucketsResponse {
 
@@ -116,7 +116,7 @@ sealed class ListBucketsResponse {
 	internal List<byte[]> Buckets;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbListKeysReq")]
 sealed class ListKeysRequest {
 
@@ -124,7 +124,7 @@ sealed class ListKeysRequest {
 	internal byte[] Bucket;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbListKeysResp")]
 sealed class ListKeysResponse {
 
@@ -135,7 +135,7 @@ sealed class ListKeysResponse {
 	internal bool Done;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbGetBucketReq")]
 sealed class GetBucketRequest {
 
@@ -143,7 +143,7 @@ sealed class GetBucketRequest {
 	internal byte[] Bucket;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbGetBucketResp")]
 sealed class GetBucketResponse {
 
@@ -151,7 +151,7 @@ sealed class GetBucketResponse {
 	internal BucketProps Props;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbSetBucketReq")]
 sealed class SetBucketRequest {
 
@@ -162,11 +162,11 @@ sealed class SetBucketRequest {
 	internal BucketProps Props;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbSetBucketResp")]
 sealed class SetBucketResponse {
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbMapRedReq")]
 sealed class MapRedRequest {
 
@@ -177,7 +177,7 @@ sealed class MapRedRequest {
 	internal byte[] ContentType;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbMapRedResp")]
 sealed class MapRedResponse {
 
@@ -191,7 +191,7 @@ sealed class MapRedResponse {
 	internal bool Done;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbIndexReq")]
 sealed class IndexRequest {
 
@@ -214,7 +214,7 @@ sealed class IndexRequest {
 	internal byte[] RangeMax;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbIndexResp")]
 sealed class IndexResponse {
 
@@ -222,7 +222,7 @@ sealed class IndexResponse {
 	internal List<byte[]> Keys;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbContent")]
 sealed class Content {
 
@@ -236,7 +236,7 @@ sealed class Content {
 	internal List<Pair> Indexes;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbPair")]
 sealed class Pair {
 
@@ -247,7 +247,7 @@ sealed class Pair {
 	internal byte[] Value;
 
 }
-[SerializableAttribute]
+[Serializable]
 [Message(bsa = "RpbBucketProps")]
 sealed class BucketProps {
 
