@@ -249,14 +249,14 @@ sealed class GetClientIdResponse {
 	internal byte[] ClientId;
 
 }
-sealed class Int16Codec<T0> : SerializerBase<T0, short> {
+sealed class Int16Codec<TMessage> : SerializerBase<TMessage, short> {
 
 	/// <summary>
 	/// Protocol buffers have no 16-bit type, so shorts are declared as int32.
 	/// </summary>
 	public override string ProtoTypeName(){ return "int32"; }
 	public override WireType WireType(){ return global::WireType.Variant; }
-	public override int ComputeSize(T0 target, ProtoStream stream) {
+	public override int ComputeSize(TMessage target, ProtoStream stream) {
 		var value = kw(target);
 		if (pn() && value == ky()) return 0;
 		return ps(stream) + stream.akn(value);
@@ -264,7 +264,7 @@ sealed class Int16Codec<T0> : SerializerBase<T0, short> {
 	/// <summary>
 	/// Values outside the short range are truncated by the cast.
 	/// </summary>
-	public override short Read(T0 target, ProtoStream stream) { return (short)stream.ajh(); }
+	public override short Read(TMessage target, ProtoStream stream) { return (short)stream.ajh(); }
 }
 ///<summary>
 ///Holds Utility methods relating to Strings.
@@ -277,16 +277,16 @@ static class StringHelpers {
 		return string.IsNullOrEmpty(value) || value.Trim().Length == 0;
 	}
 }
-sealed class UInt32Codec<T0> : SerializerBase<T0, uint> {
+sealed class UInt32Codec<TMessage> : SerializerBase<TMessage, uint> {
 
 	public override string ProtoTypeName(){ return "uint32"; }
 	public override WireType WireType(){ return global::WireType.Variant; }
-	public override int ComputeSize(T0 target, ProtoStream stream) {
+	public override int ComputeSize(TMessage target, ProtoStream stream) {
 		var value = kw(target);
 		if (pn() && value == ky()) return 0;
 		return ps(stream) + stream.akg(value);
 	}
-	public override uint Read(T0 target, ProtoStream stream) { return stream.ajf(); }
+	public override uint Read(TMessage target, ProtoStream stream) { return stream.ajf(); }
 }
 sealed class NodeMonitor {
 	private readonly ClusterNode[] nodes;

@@ -42,70 +42,70 @@ sealed class FieldAttribute : Attribute {
 	}
 }
 /// <summary>
-/// One [Field] of message type T0. ComputeSize writes the field and returns the bytes written;
+/// One [Field] of message type TMessage. ComputeSize writes the field and returns the bytes written;
 /// Write reads one occurrence of it into the target.
 /// </summary>
-abstract class MemberDescriptor<T0> {
+abstract class MemberDescriptor<TMessage> {
 	internal FieldInfo field;
 	internal FieldAttribute attribute;
 
 	public abstract global::WireType WireType();
-	public abstract int ComputeSize(T0 target, ProtoStream stream);
-	public abstract void Write(T0 target, ProtoStream stream);
+	public abstract int ComputeSize(TMessage target, ProtoStream stream);
+	public abstract void Write(TMessage target, ProtoStream stream);
 }
-abstract class SerializerBase<T0, T1> : MemberDescriptor<T0> {
-	public T1 kw(T0 target) { return (T1)field.GetValue(target); }
-	public void kx(T0 target, T1 value) { field.SetValue(target, value); }
-	public T1 ky() { return default(T1); }
+abstract class SerializerBase<TMessage, TValue> : MemberDescriptor<TMessage> {
+	public TValue kw(TMessage target) { return (TValue)field.GetValue(target); }
+	public void kx(TMessage target, TValue value) { field.SetValue(target, value); }
+	public TValue ky() { return default(TValue); }
 	/// <summary>
 	/// Optional fields equal to ky() are not written; required ones always are.
 	/// </summary>
 	public bool pn() { return !attribute.bsi; }
 	public int ps(ProtoStream stream) { return stream.akg((uint)(attribute.number << 3 | (int)WireType())); }
 	public abstract string ProtoTypeName();
-	public abstract T1 Read(T0 target, ProtoStream stream);
-	public override void Write(T0 target, ProtoStream stream) { kx(target, Read(target, stream)); }
+	public abstract TValue Read(TMessage target, ProtoStream stream);
+	public override void Write(TMessage target, ProtoStream stream) { kx(target, Read(target, stream)); }
 }
-sealed class BooleanCodec<T0> : SerializerBase<T0, bool> {
+sealed class BooleanCodec<TMessage> : SerializerBase<TMessage, bool> {
 
 	public override string ProtoTypeName(){ return "bool"; }
 	public override WireType WireType(){ return global::WireType.Variant; }
-	public override int ComputeSize(T0 target, ProtoStream stream) {
+	public override int ComputeSize(TMessage target, ProtoStream stream) {
 		var value = kw(target);
 		if (pn() && value == ky()) return 0;
 		return ps(stream) + stream.akg(value ? 1u : 0u);
 	}
-	public override bool Read(T0 target, ProtoStream stream) { return stream.ajf() != 0; }
+	public override bool Read(TMessage target, ProtoStream stream) { return stream.ajf() != 0; }
 }
 /// <summary>
 /// A length-delimited field: bytes, or a nested [Message] class.
 /// </summary>
-sealed class BytesCodec<T0, T1> : SerializerBase<T0, T1> {
+sealed class BytesCodec<TMessage, TValue> : SerializerBase<TMessage, TValue> {
 
-	public override string ProtoTypeName(){ return typeof(T1) == typeof(byte[]) ? "bytes" : typeof(T1).GetCustomAttribute<MessageAttribute>().bsa; }
+	public override string ProtoTypeName(){ return typeof(TValue) == typeof(byte[]) ? "bytes" : typeof(TValue).GetCustomAttribute<MessageAttribute>().bsa; }
 	public override WireType WireType(){ return global::WireType.String; }
-	public override int ComputeSize(T0 target, ProtoStream stream) {
+	public override int ComputeSize(TMessage target, ProtoStream stream) {
 		var value = kw(target);
 		if (value == null) return 0;
 		return ps(stream) + stream.WriteBytes(Serializer.Encode(value));
 	}
-	public override T1 Read(T0 target, ProtoStream stream) { return Serializer.Decode<T1>(stream.ReadBytes()); }
+	public override TValue Read(TMessage target, ProtoStream stream) { return Serializer.Decode<TValue>(stream.ReadBytes()); }
 }
 /// <summary>
 /// A repeated length-delimited field: one tagged occurrence per item.
 /// </summary>
-sealed class ListCodec<T0, T2> : SerializerBase<T0, List<T2>> {
+sealed class ListCodec<TMessage, TItem> : SerializerBase<TMessage, List<TItem>> {
 
 	public override string ProtoTypeName(){ return "repeated"; }
 	public override WireType WireType(){ return global::WireType.String; }
-	public override int ComputeSize(T0 target, ProtoStream stream) {
+	public override int ComputeSize(TMessage target, ProtoStream stream) {
 		var list = kw(target);
 		if (list == null) return 0;
 		return list.Sum(item => ps(stream) + stream.WriteBytes(Serializer.Encode(item)));
 	}
-	public override List<T2> Read(T0 target, ProtoStream stream) {
-		var list = kw(target) ?? new List<T2>();
-		list.Add(Serializer.Decode<T2>(stream.ReadBytes()));
+	public override List<TItem> Read(TMessage target, ProtoStream stream) {
+		var list = kw(target) ?? new List<TItem>();
+		list.Add(Serializer.Decode<TItem>(stream.ReadBytes()));
 		return list;
 	}
 }
