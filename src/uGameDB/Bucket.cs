@@ -14,7 +14,7 @@ namespace uGameDB
 		/// The shorter overloads pass this value as r, w, dw or rw whenever the caller supplies
 		/// none. It travels unchanged to the request router, which reads it.
 		/// </summary>
-		private const uint DefaultReplication = 4294967291u;
+		private const uint DefaultReplication = Constants.Replication.Default;
 
 		private string name_;
 
