@@ -149,7 +149,7 @@ sealed class RequestRouter {
 		return Run(new GetBucketPropRequest(bucket), onSuccessCallback, onErrorCallback);
 	}
 	private T Run<T>(T request, OnResponseCallback<T> onSuccessCallback, OnResponseCallback<T> onErrorCallback) where T : Request {
-		ThreadPool.QueueUserWorkItem(z => {
+		ThreadPool.QueueUserWorkItem(state => {
 			Exchange(request);
 			request.Finish();
 			var callback = request.isSuccessful ? onSuccessCallback : onErrorCallback;

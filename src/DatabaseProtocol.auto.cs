@@ -300,9 +300,9 @@ sealed class NodeMonitor {
 			.Select(descriptor => new ClusterNode(descriptor, bindAddress))
 			.ToArray();
 		pingInterval = config.ada();
-		System.Threading.ThreadPool.QueueUserWorkItem(z => RunMonitor());
+		System.Threading.ThreadPool.QueueUserWorkItem(state => RunMonitor());
 	}
-	public int CountBusy() {
+	public int CountNodesUp() {
 		return nodes.Count(node => node.bbp());
 	}
 	/// <summary>
@@ -325,7 +325,7 @@ sealed class NodeMonitor {
 			if (node.bbt(out conn)) {
 				// Each ping runs on its own pool thread so a slow node does not hold up the
 				// others.
-				System.Threading.ThreadPool.QueueUserWorkItem(e => {
+				System.Threading.ThreadPool.QueueUserWorkItem(state => {
 					try {
 						if (conn.atu<PingRequest, PingResponse>(new PingRequest()).bao()) node.bbr();
 					} catch (uGameDB.Exceptions.DatabaseDeadNodeException ex) {
